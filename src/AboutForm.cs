@@ -130,6 +130,7 @@ public class AboutForm : Form, IThemeable
             Font = new Font("Segoe UI", 8.5f),
             BackColor = Color.Transparent,
             AutoSize = false,
+            UseMnemonic = false,
         };
         Controls.Add(featLbl);
         // The feature list is 130 tall and y advances by 138, the same 8 px gap as above.
@@ -143,6 +144,7 @@ public class AboutForm : Form, IThemeable
             ForeColor = ThemeManager.GREEN,
             Font = new Font("Segoe UI", 8.5f, FontStyle.Bold),
             BackColor = Color.Transparent,
+            UseMnemonic = false,
         };
         Controls.Add(ackLbl);
         y += 22;
@@ -150,7 +152,7 @@ public class AboutForm : Form, IThemeable
         _rtb = new RichTextBox
         {
             Location = new Point(14, y),
-            Size = new Size(W - 28, 168),
+            Size = new Size(W - 28, 132),
             BackColor = ThemeManager.BG2,
             ForeColor = ThemeManager.MUTED,
             Font = new Font("Segoe UI", 8f),
@@ -162,9 +164,9 @@ public class AboutForm : Form, IThemeable
         _rtb.Text = BuildCredits();
 
         Controls.Add(_rtb);
-        // After the 168 px credits box y advances by 174, so the Close button lands at y = 100 +
-        // 62 + 138 + 22 + 174 = 496.
-        y += 174;
+        // After the 132 px credits box y advances by 138, so the Close button lands at y = 100 +
+        // 62 + 138 + 22 + 138 = 460 and ends at 490, inside the 500 px client area.
+        y += 138;
 
         _closeBtn = new Button
         {

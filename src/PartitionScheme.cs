@@ -1,0 +1,8 @@
+namespace GarveRa;
+
+public enum PartitionScheme
+{
+    GptUefi,
+    MbrLegacy,
+    MbrCsm
+}
