@@ -67,7 +67,7 @@ public class AboutForm : Form, IThemeable
             e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             e.Graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
             e.Graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-            var bmp = IconHelper.GetBitmap(54);
+            using var bmp = IconHelper.GetBitmap(54);
             if (bmp != null)
                 e.Graphics.DrawImage(bmp, 0, 0, 54, 54);
         };
@@ -106,7 +106,7 @@ public class AboutForm : Form, IThemeable
         var devCard = new Panel { Location = new Point(14, y), Size = new Size(W - 28, 54), BackColor = ThemeManager.BG2 };
         // Draws a one-pixel border inside the card; width and height minus 1 keep the right and
         // bottom edges visible.
-        devCard.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(ThemeManager.BG3), 0, 0, devCard.Width - 1, devCard.Height - 1);
+        devCard.Paint += (_, e) => { using var pen = new Pen(ThemeManager.BG3); e.Graphics.DrawRectangle(pen, 0, 0, devCard.Width - 1, devCard.Height - 1); };
         var devLbl1 = new Label { Text = "Developed by", Location = new Point(12, 8), Size = new Size(120, 14), ForeColor = ThemeManager.MUTED, Font = new Font("Segoe UI", 8f), BackColor = Color.Transparent };
         var devLbl2 = new Label { Text = "Sam Rivera", Location = new Point(12, 24), Size = new Size(300, 20), ForeColor = ThemeManager.TEXT, Font = new Font("Segoe UI", 11f, FontStyle.Bold), BackColor = Color.Transparent };
         devCard.Controls.Add(devLbl1);

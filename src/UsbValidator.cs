@@ -90,6 +90,7 @@ public static class UsbValidator
             }
 
             writeSw.Stop();
+            ct.ThrowIfCancellationRequested();
             // If nothing was written and elapsed time is near zero this is 0/0 and yields NaN, not
             // an exception.
             result.WriteMbps = written / writeSw.Elapsed.TotalSeconds / (1024.0 * 1024.0);
@@ -98,8 +99,10 @@ public static class UsbValidator
 
             if (mode == TestMode.SpeedOnly)
             {
-                // SpeedOnly skips verification, so the reported size is taken as the real size.
-                result.RealGb      = drive.SizeGb;
+                // SpeedOnly skips verification, so after a whole write the reported size is taken
+                // as the real size; a failed or empty write keeps only the bytes written.
+                result.RealGb      = result.BadSectors == 0 && written > 0 ? drive.SizeGb
+                                                                            : written / (1024.0 * 1024 * 1024);
                 result.TestedBytes = written;
                 onProgress(75);
             }
@@ -152,13 +155,14 @@ public static class UsbValidator
                         }
                     }
 
+                    ct.ThrowIfCancellationRequested();
                     readSw.Stop();
                     result.ReadMbps    = readTotal / readSw.Elapsed.TotalSeconds / (1024.0 * 1024.0);
                     result.TestedBytes = readTotal;
-                    // Any mismatch reduces RealGb to the verified bytes only; with no mismatch the
-                    // reported size is kept.
-                    result.RealGb      = readBad == 0 ? drive.SizeGb
-                                                       : readOk / (1024.0 * 1024 * 1024);
+                    // A failed write, any mismatch or nothing verified reduces RealGb to the verified
+                    // bytes only; otherwise the reported size is kept.
+                    result.RealGb      = result.BadSectors == 0 && readOk > 0 ? drive.SizeGb
+                                                                               : readOk / (1024.0 * 1024 * 1024);
 
                     onLog($"[READ] Done. {FlashEngine.FormatSize(readTotal)} in {readSw.Elapsed:mm\\:ss}  →  {result.ReadMbps:F1} MB/s");
                     onLog($"[VERIFY] OK blocks: {blockNum - readBad}  |  Bad blocks: {readBad}");

@@ -40,8 +40,10 @@ public class FormTests
         Assert.StartsWith($"Real {0.1:F2} GB of {0.1:F2} GB  |  Bad blocks: 0", WaitForResult(result));
         Assert.Contains("[TEST] Test file removed.", Field<TextBox>(main, "_log").Text);
 
+        // The validation can run to its end inside the click, so Cancel is pressed once writing starts.
+        var log = Field<TextBox>(main, "_log");
+        log.TextChanged += (_, _) => { if (log.Text.Contains("[WRITE]")) ButtonOf(main, "Cancel").PerformClick(); };
         ButtonOf(main, "Validate").PerformClick();
-        ButtonOf(main, "Cancel").PerformClick();
         Assert.Equal("Cancelled", WaitForResult(result));
         Assert.Empty(Directory.GetFiles(usb));
         Directory.Delete(usb);

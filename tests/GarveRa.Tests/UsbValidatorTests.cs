@@ -53,6 +53,35 @@ public class UsbValidatorTests : IDisposable
         Assert.StartsWith("[ERR] ", _log.Last());
     }
 
+    // Free space can't be read for a relative folder name, so nothing is written or verified.
+    [Theory]
+    [InlineData(TestMode.Quick)]
+    [InlineData(TestMode.SpeedOnly)]
+    public async Task UnreadableFreeSpace_ReportsNoCapacity(TestMode mode)
+    {
+        string relative = Path.GetFileName(_usb);
+        Directory.CreateDirectory(relative);
+        try { Assert.Equal(0, (await Validate(relative, mode)).RealGb); }
+        finally { Directory.Delete(relative, true); }
+    }
+
+    // Cancelling between two writes, or at the start of the read-back, stops the loop without
+    // an exception.
+    [Theory]
+    [InlineData(TestMode.SpeedOnly, 1)]
+    [InlineData(TestMode.Full, 50)]
+    public async Task CancelBetweenBlocks_EndsCancelledWithNoCapacity(TestMode mode, int cancelAtPercent)
+    {
+        using var cts = new CancellationTokenSource();
+
+        var r = await UsbValidator.ValidateAsync(new DriveInfo2 { Device = _usb, SizeGb = 10.5 / 1024 }, mode,
+            p => { if (p >= cancelAtPercent) cts.Cancel(); }, _log.Add, _ => { }, cts.Token);
+
+        Assert.Equal(0, r.RealGb);
+        Assert.Equal("[TEST] Cancelled.", _log.Last());
+        Assert.Empty(Directory.GetFiles(_usb));
+    }
+
     [Fact]
     public void FormatSize_PicksTheUnitByMagnitude()
     {
