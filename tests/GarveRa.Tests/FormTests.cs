@@ -29,6 +29,7 @@ public class FormTests
         main.Show();
         var drives = Field<ComboBox>(main, "_driveBox");
         var result = Field<Label>(main, "_resultLbl");
+        var log = Field<TextBox>(main, "_log");
         Assert.Equal(DriveInfo.GetDrives().Count(d => d.IsReady), drives.Items.Count);
 
         ButtonOf(main, "Validate").PerformClick();
@@ -38,10 +39,9 @@ public class FormTests
         drives.SelectedIndex = drives.Items.Count - 1;
         ButtonOf(main, "Validate").PerformClick();
         Assert.StartsWith($"Real {0.1:F2} GB of {0.1:F2} GB  |  Bad blocks: 0", WaitForResult(result));
-        Assert.Contains("[TEST] Test file removed.", Field<TextBox>(main, "_log").Text);
+        Assert.Contains("[TEST] Test file removed.", log.Text);
 
         // The validation can run to its end inside the click, so Cancel is pressed once writing starts.
-        var log = Field<TextBox>(main, "_log");
         log.TextChanged += (_, _) => { if (log.Text.Contains("[WRITE]")) ButtonOf(main, "Cancel").PerformClick(); };
         ButtonOf(main, "Validate").PerformClick();
         Assert.Equal("Cancelled", WaitForResult(result));
