@@ -52,9 +52,9 @@ internal static class IconHelper
             foreach (var n in asm.GetManifestResourceNames())
                 if (n.EndsWith(".svg", StringComparison.OrdinalIgnoreCase))
                 {
-                    using var outer = asm.GetManifestResourceStream(n);
-                    if (outer == null) continue;
-                    var doc = Svg.SvgDocument.Open<Svg.SvgDocument>(outer);
+                    using var stream = asm.GetManifestResourceStream(n);
+                    if (stream == null) continue;
+                    var doc = Svg.SvgDocument.Open<Svg.SvgDocument>(stream);
                     doc.Width  = new Svg.SvgUnit(Svg.SvgUnitType.Pixel, size);
                     doc.Height = new Svg.SvgUnit(Svg.SvgUnitType.Pixel, size);
                     return doc.Draw(size, size);
@@ -73,7 +73,7 @@ internal static class IconHelper
                     // This asks for the icon image nearest the requested size; it is then redrawn
                     // with high-quality scaling to exactly size×size pixels in 32-bit ARGB.
                     using var ico  = new Icon(p, size, size);
-                    var bmp = new Bitmap(size, size, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    var bmp = new Bitmap(size, size, PixelFormat.Format32bppArgb);
                     using var g = Graphics.FromImage(bmp);
                     g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     g.SmoothingMode     = SmoothingMode.AntiAlias;
