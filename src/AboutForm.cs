@@ -107,10 +107,10 @@ public class AboutForm : Form, IThemeable
         // Draws a one-pixel border inside the card; width and height minus 1 keep the right and
         // bottom edges visible.
         devCard.Paint += (_, e) => { using var pen = new Pen(ThemeManager.BG3); e.Graphics.DrawRectangle(pen, 0, 0, devCard.Width - 1, devCard.Height - 1); };
-        var devLbl1 = new Label { Text = "Developed by", Location = new Point(12, 8), Size = new Size(120, 14), ForeColor = ThemeManager.MUTED, Font = new Font("Segoe UI", 8f), BackColor = Color.Transparent };
-        var devLbl2 = new Label { Text = "Sam Rivera", Location = new Point(12, 24), Size = new Size(300, 20), ForeColor = ThemeManager.TEXT, Font = new Font("Segoe UI", 11f, FontStyle.Bold), BackColor = Color.Transparent };
-        devCard.Controls.Add(devLbl1);
-        devCard.Controls.Add(devLbl2);
+        var devCaptionLbl = new Label { Text = "Developed by", Location = new Point(12, 8), Size = new Size(120, 14), ForeColor = ThemeManager.MUTED, Font = new Font("Segoe UI", 8f), BackColor = Color.Transparent };
+        var devNameLbl = new Label { Text = "Sam Rivera", Location = new Point(12, 24), Size = new Size(300, 20), ForeColor = ThemeManager.TEXT, Font = new Font("Segoe UI", 11f, FontStyle.Bold), BackColor = Color.Transparent };
+        devCard.Controls.Add(devCaptionLbl);
+        devCard.Controls.Add(devNameLbl);
         Controls.Add(devCard);
         y += 62;
 
